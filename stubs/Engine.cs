@@ -96,15 +96,15 @@ namespace UnityEngine
         {
             base.Detach();
             Live.Remove(this);
+            foreach (Transform child in transform.children.ToArray())
+            {
+                child.gameObject.Detach();
+            }
+
             transform.SetParent(null, false);
             foreach (Component component in components.ToArray())
             {
                 component.Detach();
-            }
-
-            foreach (Transform child in transform.children.ToArray())
-            {
-                child.gameObject.Detach();
             }
         }
 

@@ -29,6 +29,7 @@ namespace PostalExpansion.Tests
             StartMenu.StartNewGame();
             PlayerMissions.missions.Clear();
             IslandMissionOffice.warehouse.Clear();
+            PostalItemKinds.Held.Clear();
             PostalMissionUi.SetMailMissions(false);
             SetFilter("region", -1);
             SetFilter("failed", false);
@@ -55,9 +56,42 @@ namespace PostalExpansion.Tests
             List.EnablePortMissionUI(missions, new GameObject("dude").AddComponent<PortDude>());
         }
 
+        // A part of the list, or of its page buttons' frame when the list has none of that name.
+        internal static Transform Part(string name)
+        {
+            return List.transform.Find(name) ?? List.transform.Find("page buttons").Find(name);
+        }
+
         internal static void Click(string name)
         {
-            GameObject.Find(name).GetComponentsInChildren<GoPointerButton>(true)[0].OnActivate();
+            Part(name).GetComponentsInChildren<GoPointerButton>(true)[0].OnActivate();
+        }
+
+        internal static string[] Texts(params Mission[] missions)
+        {
+            return missions.Select(mission => mission.ToString()).ToArray();
+        }
+
+        // Opens a port's list of mail of every kind and accepts each from the mail tab.
+        internal static Mission[] AcceptEveryKind()
+        {
+            Mission[] mail =
+            {
+                Good("letter", PostalItemKinds.PlainLetter, North),
+                Good("registered letter", PostalItemKinds.RegisteredLetter, South),
+                Good("anonymous letter", PostalItemKinds.AnonymousLetter, North),
+                Good("golden letter", PostalItemKinds.GoldenLetter, South),
+                Good("express parcel", PostalItemKinds.ExpressMail, North)
+            };
+            Open(mail);
+            Click("postal_expansion_mail_tab");
+            foreach (Mission mission in mail)
+            {
+                Page.InsertMissionData(mission);
+                Page.ClickButton();
+            }
+
+            return mail;
         }
 
         internal static string[] Shown()
