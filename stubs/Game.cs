@@ -4,7 +4,6 @@
 // calls them; private fields as it reads them by reflection.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 
 public class Port
@@ -147,9 +146,12 @@ public class MissionListUI : MonoBehaviour
         world.AddComponent<GPButtonMissionListWorld>();
         world.AddComponent<Outline>();
         Layout.Label(world.transform, "World", 0f);
-        missionButtons = Enumerable.Range(0, 4).Select(i => Layout.Label(
-            Layout.Part(transform, "mission button " + i, -0.2f, 0.25f - 0.1f * i).transform, "", 0f)
-            .transform.parent.gameObject).ToArray();
+        missionButtons = new GameObject[4];
+        for (int i = 0; i < missionButtons.Length; i++)
+        {
+            missionButtons[i] = Layout.Part(transform, "mission button " + i, -0.2f, 0.25f - 0.1f * i);
+            Layout.Label(missionButtons[i].transform, string.Empty, 0f);
+        }
         GameObject camera = Layout.Part(transform, "UI camera", 0f, 0f);
         camera.transform.localPosition = new Vector3(0f, 0f, -10f);
         camera.AddComponent<Camera>();
