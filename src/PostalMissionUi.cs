@@ -16,7 +16,6 @@ namespace PostalExpansion
         private const float MailButtonOffset = 0.25f;
         private static readonly Color Gold = new Color(1f, 0.84f, 0f, 1f);
         private static readonly List<Mission> MailMissions = new List<Mission>();
-        private static MissionListUI mailButtonFor;
 
         internal static bool MailTabShown { get; private set; }
 
@@ -44,12 +43,11 @@ namespace PostalExpansion
         {
             GPButtonMissionListWorld world =
                 ui.GetComponentsInChildren<GPButtonMissionListWorld>(true).FirstOrDefault();
-            if (mailButtonFor == ui || world == null)
+            if (world == null || world.transform.parent.Find(MailButtonName) != null)
             {
                 return;
             }
 
-            mailButtonFor = ui;
             GameObject mail = UnityEngine.Object.Instantiate(world.gameObject, world.transform.parent);
             mail.name = MailButtonName;
             Vector3 position = mail.transform.localPosition;
