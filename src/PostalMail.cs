@@ -61,7 +61,7 @@ namespace PostalExpansion
         internal static readonly List<SaveablePrefab> Held = new List<SaveablePrefab>();
 
         // Makes the item of a kind from its template and hands it to the player.
-        internal static SaveablePrefab Give(int prefabIndex)
+        internal static void Give(int prefabIndex)
         {
             GameObject item = Object.Instantiate(prefabIndex == ExpressMail
                 ? PostalExpressMail.EnsureTemplate()
@@ -70,7 +70,6 @@ namespace PostalExpansion
             SaveablePrefab saveable = item.GetComponent<SaveablePrefab>();
             saveable.prefabIndex = prefabIndex;
             Held.Add(saveable);
-            return saveable;
         }
 
         // The kinds of the held items that still exist.
