@@ -121,7 +121,7 @@ namespace PostalExpansion
             }
 
             // NaN (the camera or the list missing) keeps the fixed width.
-            float room = Room(ui, out float listLeft);
+            float room = Room(ui, out float listEdge);
             // Rebuilds when a different list instance opens, when the plates were destroyed with
             // their scene, or when the measured room changed.
             if (head != null && (builtFor != ui || head.Root == null || !SameRoom(room, builtRoom)))
@@ -129,7 +129,7 @@ namespace PostalExpansion
                 Unmake();
             }
 
-            if (head == null && !Build(ui, room, listLeft))
+            if (head == null && !Build(ui, room, listEdge))
             {
                 // Removes whatever a partial build made before the dropdown is disabled for the
                 // session.
@@ -196,7 +196,7 @@ namespace PostalExpansion
             return float.IsNaN(a) && float.IsNaN(b) || Mathf.Abs(a - b) < 0.002f;
         }
 
-        private static bool Build(MissionListUI ui, float room, float listLeft)
+        private static bool Build(MissionListUI ui, float room, float listEdge)
         {
             GameObject buttons = PageButtonsField?.GetValue(ui) as GameObject;
             if (buttons == null || buttons.transform.parent == null)
@@ -226,9 +226,9 @@ namespace PostalExpansion
                 // 0.6 gives 0.5, clamped to 0.3..0.62. A negative room gives 0.3.
                 width = Mathf.Clamp(room / sourceWidth, MinWidth, Width);
                 // Centres the plate half its scaled width past the gap, so its left edge sits
-                // ListGap right of the list. With listLeft 1.0, sourceWidth 0.6 and width 0.5, x =
+                // ListGap right of the list. With listEdge 1.0, sourceWidth 0.6 and width 0.5, x =
                 // 1.0 + 0.016 + 0.15 = 1.166.
-                x = listLeft + ListGap + sourceWidth * width / 2f;
+                x = listEdge + ListGap + sourceWidth * width / 2f;
             }
 
             // Recorded before the plates exist. A failed build is undone by Unmake, which clears
@@ -459,9 +459,9 @@ namespace PostalExpansion
         // measured: from the right edge of the back button and the port list
         // to a point just inside the left edge of the UI camera's view, taken
         // on the frame's plane, minus the gap.
-        private static float Room(MissionListUI ui, out float listLeft)
+        private static float Room(MissionListUI ui, out float listEdge)
         {
-            listLeft = 0f;
+            listEdge = 0f;
             GameObject buttons = PageButtonsField?.GetValue(ui) as GameObject;
             if (buttons == null || buttons.transform.parent == null)
             {
@@ -479,9 +479,9 @@ namespace PostalExpansion
                 return float.NaN;
             }
 
-            // Despite its name, listLeft ends up as the largest right edge of the back button and
-            // of every meshed part of the port list, measured in the frame's space.
-            listLeft = InFrameBounds(sourceRenderer, frame).max.x;
+            // listEdge is the largest right edge of the back button and of every meshed part of
+            // the port list, measured in the frame's space.
+            listEdge = InFrameBounds(sourceRenderer, frame).max.x;
 
             GameObject list = PortWelcomeField?.GetValue(ui) as GameObject;
             if (list != null)
@@ -490,7 +490,7 @@ namespace PostalExpansion
                 {
                     if (renderer.GetComponent<MeshFilter>() != null)
                     {
-                        listLeft = Mathf.Max(listLeft, InFrameBounds(renderer, frame).max.x);
+                        listEdge = Mathf.Max(listEdge, InFrameBounds(renderer, frame).max.x);
                     }
                 }
             }
@@ -510,7 +510,7 @@ namespace PostalExpansion
             }
 
             Vector3 centre = frame.TransformPoint(
-                new Vector3(listLeft, Y, source.localPosition.z));
+                new Vector3(listEdge, Y, source.localPosition.z));
             // Screen point EdgeMargin (2%) of the pixel width in from the camera rect's left edge,
             // at the screen height of the plates' row.
             Ray ray = camera.ScreenPointToRay(new Vector3(
@@ -526,7 +526,7 @@ namespace PostalExpansion
 
             // This can be negative when the list reaches past the screen point. Build then falls
             // back to MinWidth.
-            return frame.InverseTransformPoint(ray.GetPoint(rayDistance)).x - listLeft - ListGap;
+            return frame.InverseTransformPoint(ray.GetPoint(rayDistance)).x - listEdge - ListGap;
         }
 
         private static Transform FindChild(Transform root, string name)
