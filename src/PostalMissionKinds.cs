@@ -19,8 +19,7 @@ namespace PostalExpansion
         // The lines stored under key; none when the key is missing.
         internal static string[] Read(string key)
         {
-            string value;
-            return GameState.modData.TryGetValue(key, out value) && value.Length > 0
+            return GameState.modData.TryGetValue(key, out string value) && value.Length > 0
                 ? value.Split('\n')
                 : new string[0];
         }
